@@ -138,7 +138,7 @@ Switches:
 			var mapFolderInfo = new DirectoryInfo(Folder);
 
 			// Delete old configuration file
-			var configFileInfo = new FileInfo(mapFolderInfo.FullName + "\\Configuration.xml");
+			var configFileInfo = new FileInfo(Path.Combine(mapFolderInfo.FullName, "Configuration.xml"));
 			if (configFileInfo.Exists)
 			{
 				configFileInfo.Delete();
@@ -197,18 +197,18 @@ Switches:
 				Console.WriteLine(Environment.NewLine + "Starting to create a backup of the image folders.");
 			}
 
-			if (Directory.Exists(Folder + @"\..\ProcessMap_published"))
+			if (Directory.Exists(Path.Combine(Folder, "..", "ProcessMap_published")))
 			{
-				BackupMaps(Folder + @"\..\ProcessMap_published", false);
+				BackupMaps(Path.Combine(Folder, "..", "ProcessMap_published"), false);
 			}
 			else if (Verbose)
 			{
 				Console.WriteLine("ProcessMap_published folder is missing, skipping backup");
 			}
 
-			if (Directory.Exists(Folder + @"\..\ProcessMap_pending"))
+			if (Directory.Exists(Path.Combine(Folder, "..", "ProcessMap_pending")))
 			{
-				BackupMaps(Folder + @"\..\ProcessMap_pending", false);
+				BackupMaps(Path.Combine(Folder, "..", "ProcessMap_pending"), false);
 			}
 			else
 			{
@@ -253,12 +253,12 @@ Switches:
 					if (fileCount % 4 != 0)
 					{
 						var info = file;
-						var thread = new Thread(() => info.CopyTo(targetDir.FullName + @"\" + info.Name));
+						var thread = new Thread(() => info.CopyTo(Path.Combine(targetDir.FullName, info.Name)));
 						thread.Start();
 					}
 					else
 					{
-						file.CopyTo(targetDir.FullName + @"\" + file.Name);
+						file.CopyTo(Path.Combine(targetDir.FullName, file.Name));
 					}
 
 					if (fileCount % 50 == 0)
@@ -269,7 +269,7 @@ Switches:
 				else
 				{
 					// Move file
-					file.MoveTo(targetDir.FullName + @"\" + file.Name);
+					file.MoveTo(Path.Combine(targetDir.FullName, file.Name));
 					if (fileCount % 50 == 0)
 					{
 						Console.WriteLine(fileCount + " files moved");
