@@ -182,9 +182,7 @@ namespace MindFusion.Diagramming
 				return null;
 			}
 
-			var context = new XmlDocument();
-			context.AppendChild(context.ImportNode(tag, true));
-			var e = new SerializeTagEventArgs(null, context.DocumentElement);
+			var e = new SerializeTagEventArgs(null, tag);
 			if (DeserializeTag != null)
 			{
 				DeserializeTag(this, e);

@@ -60,14 +60,22 @@ namespace ProcessMapConverter.Tests
 			Assert.Contains("2 files ignored", output);
 		}
 
-		[Fact]
-		public void BackupOfAnEmptyMapFolderStopsTheConversion()
+		[Theory]
+		[InlineData(false, "Path to folder containing maps is not valid.")]
+		[InlineData(true, "Could not find file")]
+		public void AFailedBackupOfTheMapFolderStopsTheConversion(bool brokenMapLink, string message)
 		{
-			string emptyFolder = Directory.CreateDirectory(Path.Combine(Root, "Empty")).FullName;
+			string folder = Directory.CreateDirectory(Path.Combine(Root, "Backup")).FullName;
+			if (brokenMapLink)
+			{
+				// The only map is the first file, which is copied on a thread of its own.
+				File.CreateSymbolicLink(Path.Combine(folder, MapFileName), Path.Combine(Root, "gone.xml"));
+			}
 
-			string output = Run("/f", emptyFolder, "/s", Path.Combine(Root, "symbols.xml"));
+			string output = Run("/f", folder, "/s", Path.Combine(Root, "symbols.xml"));
 
-			Assert.Contains("Error making backup of folder containing maps: Path to folder containing maps is not valid.", output);
+			Assert.Contains("Error making backup of folder containing maps: " + message, output);
+			Assert.DoesNotContain("Backup of image folders completed.", output);
 			Assert.DoesNotContain("Conversion completed.", output);
 		}
 

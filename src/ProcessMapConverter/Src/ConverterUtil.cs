@@ -395,28 +395,28 @@ namespace ProcessMapConverter
 		/// </summary>
 		private void DeserializeTag(object sender, SerializeTagEventArgs e)
 		{
-			if (e.Context.XmlDocument.InnerText == "System.String|GROUP")
+			if (e.Representation.InnerText == "System.String|GROUP")
 			{
 				e.Tag = ProcessItemTag.GroupTag;
 				e.Handled = true;
 				return;
 			}
 
-			if (e.Context.XmlDocument.InnerText == "ProcessMapEditor.Data.V2.ProcessItem") // Actually not that relevant as the XML v. 11 was not a very happy one (update).
+			if (e.Representation.InnerText == "ProcessMapEditor.Data.V2.ProcessItem") // Actually not that relevant as the XML v. 11 was not a very happy one (update).
 			{
 				e.Tag = new ProcessItem();
 				e.Handled = true;
 				return;
 			}
 
-			if (e.Context.XmlDocument.InnerText == "System.String|DummyArrowConnectorPoint")
+			if (e.Representation.InnerText == "System.String|DummyArrowConnectorPoint")
 			{
 				e.Tag = "System.String|DummyArrowConnectorPoint";
 				e.Handled = true;
 				return;
 			}
 
-			var ms = new MemoryStream(new UTF8Encoding().GetBytes(e.Context.XmlDocument.InnerText));
+			var ms = new MemoryStream(new UTF8Encoding().GetBytes(e.Representation.InnerText));
 
 			// If this tag is an unkown string type, ignore and let MindFusion handle it.
 			ProcessItem pi;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Meridium.Configuration.CommandLine;
@@ -244,6 +245,8 @@ Switches:
 		    var targetDir = sourceDirInfo.CreateSubdirectory("backup_" + DateTime.Now.ToString("yyyy-MM-dd HH_mm_ss"));
 
 			int fileCount = 0;
+			var threads = new List<Thread>();
+			Exception copyError = null;
 			foreach (var file in sourceDirInfo.GetFiles())
 			{
 				fileCount++;
@@ -253,8 +256,19 @@ Switches:
 					if (fileCount % 4 != 0)
 					{
 						var info = file;
-						var thread = new Thread(() => info.CopyTo(Path.Combine(targetDir.FullName, info.Name)));
+						var thread = new Thread(() =>
+						{
+							try
+							{
+								info.CopyTo(Path.Combine(targetDir.FullName, info.Name));
+							}
+							catch (Exception e)
+							{
+								copyError = e;
+							}
+						});
 						thread.Start();
+						threads.Add(thread);
 					}
 					else
 					{
@@ -275,6 +289,16 @@ Switches:
 						Console.WriteLine(fileCount + " files moved");
 					}
 				}
+			}
+
+			foreach (var thread in threads)
+			{
+				thread.Join();
+			}
+
+			if (copyError != null)
+			{
+				throw copyError;
 			}
 		}
 	}
