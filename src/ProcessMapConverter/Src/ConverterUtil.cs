@@ -263,9 +263,9 @@ namespace ProcessMapConverter
 			foreach (XmlNode node in groupsNodes)
 			{
 				var group = new Group(node);
-				XmlNode text = doc.SelectSingleNode("Diagram/Boxes/Box[@Id = '" + group.MainObjectId + "']");
+				XmlNode groupBox = doc.SelectSingleNode("Diagram/Boxes/Box[@Id = '" + group.MainObjectId + "']");
 
-				if (text != null && text["Tag"] != null && text.GetInnerText("Tag").StartsWith("ProcessMapEditor.Data.V2.ProcessItem"))
+				if (groupBox != null && groupBox["Tag"] != null && groupBox.GetInnerText("Tag").StartsWith("ProcessMapEditor.Data.V2.ProcessItem"))
 				{
 					groups.Add(group);
 				}
