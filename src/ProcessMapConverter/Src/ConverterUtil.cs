@@ -42,7 +42,7 @@ namespace ProcessMapConverter
 					throw new ApplicationException("Missing Version information from file.");
 				}
 
-				if (version != 10.0d || !version.HasValue) // we should never go beyond 10 even when we upgrade to later Mindfusion versions
+				if (version != 10.0d) // we should never go beyond 10 even when we upgrade to later Mindfusion versions
 				{
 					throw new ApplicationException("Diagram is of version " + version + ". Only conversion from version 10 is supported.");
 				}
@@ -522,7 +522,7 @@ namespace ProcessMapConverter
 			if (!Regex.IsMatch(file.Name, @"^[a-f0-9]{8}-[a-f0-9]{4}-[a-f0-9]{4}-[a-f0-9]{4}-[a-f0-9]{12}\.xml$", RegexOptions.IgnoreCase)) return false;
 
 			double? version = GetDiagramVersion(file); // Check namespace version
-			if (version == 10 && version.HasValue)
+			if (version == 10)
 			{
 				return true;
 			}
